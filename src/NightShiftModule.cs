@@ -61,8 +61,8 @@ namespace DaldeLia.NightCrew
         {
             base.Init(w, h, rng);
             // Integer scale keeps every logical pixel the same size on screen; 1920x1080 gives
-            // min(6, 6) = 6. The floor of 2 applies even when the screen is smaller than 640x360.
-            s = Math.Max(2, Math.Min(w / VW, h / VH));
+            // min(6, 6) = 6. The floor of 1 applies even when the screen is smaller than 320x180.
+            s = Math.Max(1, Math.Min(w / VW, h / VH));
             // Centring offsets for the 320x180 view; with s = 6 on 1920x1080 both are 0. They turn
             // negative when the scaled view is larger than the screen, cropping both edges
             // equally.

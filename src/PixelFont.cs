@@ -24,8 +24,7 @@ namespace DaldeLia.NightCrew
             glyphs['I'] = new[] { "###", ".#.", ".#.", ".#.", "###" };
             glyphs['K'] = new[] { "#.#", "#.#", "##.", "#.#", "#.#" };
             glyphs['M'] = new[] { "#.#", "###", "###", "#.#", "#.#" };
-            // Same rows as 'M', so both letters draw identically.
-            glyphs['N'] = new[] { "#.#", "###", "###", "#.#", "#.#" };
+            glyphs['N'] = new[] { "#.#", "###", "###", "###", "#.#" };
             glyphs['O'] = new[] { ".#.", "#.#", "#.#", "#.#", ".#." };
             glyphs['R'] = new[] { "##.", "#.#", "##.", "#.#", "#.#" };
             glyphs['T'] = new[] { "###", ".#.", ".#.", ".#.", ".#." };

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using Xunit;
 
@@ -48,6 +49,24 @@ namespace DaldeLia.NightCrew.Tests
 
             Run(m, t, 6f);
             Assert.False(Field<bool>(m, "spillActive"));
+        }
+
+        [Fact]
+        public void PreviewSizeShowsTheWholeSceneBetweenBlackBars()
+        {
+            var m = new NightShiftModule();
+            m.Init(320, 240, new Random(7));
+            using (var bmp = new Bitmap(320, 240))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                m.Draw(g);
+                // At scale 1 the 320x180 view sits 30 rows down, so rows 0 and 239 are bars.
+                for (int x = 0; x < 320; x++)
+                {
+                    Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(x, 0).ToArgb());
+                    Assert.Equal(Color.Black.ToArgb(), bmp.GetPixel(x, 239).ToArgb());
+                }
+            }
         }
 
         [Fact]
