@@ -12,15 +12,15 @@ namespace DaldeLia.NightCrew.Tests
         class InputProbe : SaverForm
         {
             public InputProbe(bool preview) : base(preview, true) { }
-            public void Key() { OnKeyDown(new KeyEventArgs(Keys.A)); }
-            public void Click() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); }
-            public void Wheel() { OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 5, 5, 120)); }
+            public void PressKey() { OnKeyDown(new KeyEventArgs(Keys.A)); }
+            public void PressButton() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); }
+            public void TurnWheel() { OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 5, 5, 120)); }
         }
 
         [Fact]
         public void KeyClickAndWheelEndTheSaverButLeaveThePreviewOpen()
         {
-            var inputs = new Action<InputProbe>[] { f => f.Key(), f => f.Click(), f => f.Wheel() };
+            var inputs = new Action<InputProbe>[] { f => f.PressKey(), f => f.PressButton(), f => f.TurnWheel() };
             foreach (var input in inputs)
             {
                 using (var saver = new InputProbe(false))
