@@ -604,7 +604,7 @@ namespace DaldeLia.NightCrew
             // mopping stand still.
             bool walking = pipState == 0 || pipState == 1 || pipState == 3;
             bool flip = pipDir < 0;
-            int bob = walking ? (int)(Math.Sin(walkPhase * 2.0) * 1.0) : 0;
+            int bob = walking ? (int)Math.Round(Math.Sin(walkPhase * 2.0) * 1.0) : 0;
 
             using (var tealB = new SolidBrush(pal['p']))
             using (var tealD = new SolidBrush(pal['d']))
@@ -663,7 +663,7 @@ namespace DaldeLia.NightCrew
 
         private void DrawMayaAndRegister(Graphics g, Dictionary<char, Color> pal)
         {
-            int bob = (int)(Math.Sin(bobPhase) * 1.0);
+            int bob = (int)Math.Round(Math.Sin(bobPhase) * 1.0);
             // counter glow
             GraphicsEffects.SoftBlob(g, X(266f), Y(104f), 26 * s, Color.FromArgb(255, 179, 71), 44);
 
