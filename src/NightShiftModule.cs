@@ -88,12 +88,12 @@ namespace DaldeLia.NightCrew
                         prodCol[u, sh, sl] = ProdPalette[rng.Next(ProdPalette.Length)];
                     }
 
-            pipState = 0;
+            pipState = PIP_PATROL;
             pipX = 40f;
             pipDir = 1f;
             pipT = 0f;
             walkPhase = 0f;
-            mayaState = 0;
+            mayaState = MAYA_IDLE;
             mayaT = 0f;
             nextBag = 8f + (float)rng.NextDouble() * 10f;
             receiptLen = 0f;
@@ -128,12 +128,12 @@ namespace DaldeLia.NightCrew
             spillX = 120f;
             spillR = 7f;
             // Sets the walk-to-spill state directly, even in the middle of stocking or mopping.
-            pipState = 3; // walk to it on next update
+            pipState = PIP_TOSPILL; // walk to it on next update
         }
 
         public void ForceBag()
         {
-            mayaState = 1;
+            mayaState = MAYA_BAG;
             mayaT = 0f;
         }
 
@@ -142,7 +142,7 @@ namespace DaldeLia.NightCrew
             stockTargetX = 60f;
             // Moves the clerk onto the target at once, so stocking starts without a walk.
             pipX = 60f;
-            pipState = 2;
+            pipState = PIP_STOCK;
             pipT = 0f;
         }
 
@@ -208,7 +208,7 @@ namespace DaldeLia.NightCrew
         {
             switch (pipState)
             {
-                case 0: // patrol
+                case PIP_PATROL:
                     pipX += pipDir * 26f * dt;
                     walkPhase += dt * 9f;
                     if (pipX < 24f) { pipX = 24f; pipDir = 1f; }
@@ -218,13 +218,13 @@ namespace DaldeLia.NightCrew
                     if (RandomSource.NextDouble() < dt * 0.25f)
                     {
                         float gx;
-                        if (FindGap(out gx)) { stockTargetX = gx; pipState = 1; }
+                        if (FindGap(out gx)) { stockTargetX = gx; pipState = PIP_TOSTOCK; }
                     }
                     // A spill overrides patrol and the walk to the shelf. Stocking instead
                     // finishes its 3.4 s and then checks for a spill.
-                    if (spillActive) pipState = 3;
+                    if (spillActive) pipState = PIP_TOSPILL;
                     break;
-                case 1: // toStock
+                case PIP_TOSTOCK:
                 {
                     float dx = stockTargetX - pipX;
                     // Direction is recomputed every frame, so an overshoot turns the clerk back
@@ -232,19 +232,19 @@ namespace DaldeLia.NightCrew
                     pipDir = dx >= 0 ? 1 : -1;
                     pipX += pipDir * 26f * dt;
                     walkPhase += dt * 9f;
-                    if (Math.Abs(dx) < 2f) { pipState = 2; pipT = 0f; stockT = 0f; }
-                    if (spillActive) pipState = 3;
+                    if (Math.Abs(dx) < 2f) { pipState = PIP_STOCK; pipT = 0f; stockT = 0f; }
+                    if (spillActive) pipState = PIP_TOSPILL;
                     break;
                 }
-                case 2: // stocking
+                case PIP_STOCK:
                     pipT += dt;
                     stockT += dt;
                     // Fills at most one slot every 0.8 s, so a 3.4 s stocking pass fills up to 4
                     // slots.
                     if (stockT > 0.8f) { FillNear(stockTargetX); stockT = 0f; }
-                    if (pipT > 3.4f) { pipState = 0; carryBox = true; if (spillActive) pipState = 3; }
+                    if (pipT > 3.4f) { pipState = PIP_PATROL; carryBox = true; if (spillActive) pipState = PIP_TOSPILL; }
                     break;
-                case 3: // toSpill
+                case PIP_TOSPILL:
                 {
                     float dx = spillX - pipX;
                     pipDir = dx >= 0 ? 1 : -1;
@@ -255,15 +255,15 @@ namespace DaldeLia.NightCrew
                     carryBox = false;
                     // The arrival tolerance is 3 units, looser than the 2 used for stocking,
                     // because of the faster step.
-                    if (Math.Abs(dx) < 3f) { pipState = 4; pipT = 0f; }
+                    if (Math.Abs(dx) < 3f) { pipState = PIP_MOP; pipT = 0f; }
                     break;
                 }
-                case 4: // mopping
+                case PIP_MOP:
                     pipT += dt;
                     walkPhase += dt * 3f;
                     // The puddle radius shrinks linearly from 7 to 0 over the 3.2 s of mopping.
                     spillR = Math.Max(0f, 7f * (1f - pipT / 3.2f));
-                    if (pipT > 3.2f) { spillActive = false; spillR = 0f; pipState = 0; carryBox = true; }
+                    if (pipT > 3.2f) { spillActive = false; spillR = 0f; pipState = PIP_PATROL; carryBox = true; }
                     break;
             }
         }
@@ -320,13 +320,13 @@ namespace DaldeLia.NightCrew
         {
             bobPhase += dt * 2.1f;
             // Else-if means the frame that starts bagging does not advance the timer.
-            if (mayaState == 0 && time > nextBag)
+            if (mayaState == MAYA_IDLE && time > nextBag)
             {
-                mayaState = 1;
+                mayaState = MAYA_BAG;
                 mayaT = 0f;
                 receiptLen = 0f;
             }
-            else if (mayaState == 1)
+            else if (mayaState == MAYA_BAG)
             {
                 mayaT += dt;
                 // The receipt grows 3.4 units per second and stops at 11, reached after about 3.2
@@ -337,7 +337,7 @@ namespace DaldeLia.NightCrew
                 if (mayaT > 4.2f) drawerFlash = 1f;
                 if (mayaT > 5.2f)
                 {
-                    mayaState = 0;
+                    mayaState = MAYA_IDLE;
                     // The next sale is 16 to 32 seconds after this one ends.
                     nextBag = time + 16f + (float)RandomSource.NextDouble() * 16f;
                     receiptLen = 0f;
@@ -602,7 +602,7 @@ namespace DaldeLia.NightCrew
         {
             // Walking covers patrol, the walk to the shelf and the walk to the spill. Stocking and
             // mopping stand still.
-            bool walking = pipState == 0 || pipState == 1 || pipState == 3;
+            bool walking = pipState == PIP_PATROL || pipState == PIP_TOSTOCK || pipState == PIP_TOSPILL;
             bool flip = pipDir < 0;
             int bob = walking ? (int)Math.Round(Math.Sin(walkPhase * 2.0) * 1.0) : 0;
 
@@ -613,7 +613,7 @@ namespace DaldeLia.NightCrew
             using (var blk = new SolidBrush(pal['k']))
             {
                 // Stocking uses its own sprite with the legs held still.
-                if (pipState == 2)
+                if (pipState == PIP_STOCK)
                 {
                     Sprites.Draw(g, Sprites.PipStock, X(pipX - 5f), Y(144), s, flip);
                     R(g, tealB, pipX - 2f, 154, 2, 3);
@@ -633,7 +633,7 @@ namespace DaldeLia.NightCrew
                     Sprites.Draw(g, Sprites.PipBody, X(pipX - 5f), Y(144 + bob), s, flip);
                     // The box is shown only on patrol or on the way to the shelf. It reappears
                     // once stocking or mopping ends.
-                    if (carryBox && (pipState == 0 || pipState == 1))
+                    if (carryBox && (pipState == PIP_PATROL || pipState == PIP_TOSTOCK))
                     {
                         // The box goes on the side the clerk faces.
                         float bx = flip ? pipX - 9f : pipX + 3f;
@@ -644,7 +644,7 @@ namespace DaldeLia.NightCrew
                     }
                     // Checking spillActive keeps the mop from being drawn after the spill clears
                     // or when ForceSpill changes state mid-mop.
-                    if (pipState == 4 && spillActive)
+                    if (pipState == PIP_MOP && spillActive)
                     {
                         // mop held diagonal toward the spill
                         float hx = pipX + pipDir * 2f;
@@ -670,7 +670,7 @@ namespace DaldeLia.NightCrew
             using (var mayaUniform = new SolidBrush(pal['u']))
             {
                 // maya
-                var mayaSpr = mayaState == 1 ? Sprites.MayaBag : Sprites.MayaBody;
+                var mayaSpr = mayaState == MAYA_BAG ? Sprites.MayaBag : Sprites.MayaBody;
                 Sprites.Draw(g, mayaSpr, X(287f), Y(100 + bob), s, false);
                 R(g, mayaUniform, 289f, 110 + bob, 6, 10 - bob);
             }
