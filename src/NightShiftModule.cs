@@ -552,8 +552,8 @@ namespace DaldeLia.NightCrew
                             float px = ux + 2f + sl * 11.5f;
                             using (var pb = new SolidBrush(prodCol[u, sh, sl]))
                                 R(g, pb, px, shelfY[sh] - 10f, 8.5f, 10f);
-                            using (var sh9 = new SolidBrush(Color.FromArgb(0,0,0,70)))
-                                R(g, sh9, px, shelfY[sh] - 3f, 8.5f, 3f);
+                            using (var shadow = new SolidBrush(Color.FromArgb(0,0,0,70)))
+                                R(g, shadow, px, shelfY[sh] - 3f, 8.5f, 3f);
                         }
                         R(g, wood, ux, shelfY[sh], UNITW, 3f);
                         R(g, woodDark, ux, shelfY[sh] + 2, UNITW, 1f);
@@ -606,30 +606,30 @@ namespace DaldeLia.NightCrew
             bool flip = pipDir < 0;
             int bob = walking ? (int)Math.Round(Math.Sin(walkPhase * 2.0) * 1.0) : 0;
 
-            using (var tealB = new SolidBrush(pal['p']))
-            using (var tealD = new SolidBrush(pal['d']))
-            using (var blueB = new SolidBrush(pal['b']))
-            using (var blueDk = new SolidBrush(pal['B']))
-            using (var blk = new SolidBrush(pal['k']))
+            using (var pants = new SolidBrush(pal['p']))
+            using (var shoes = new SolidBrush(pal['d']))
+            using (var box = new SolidBrush(pal['b']))
+            using (var boxShade = new SolidBrush(pal['B']))
+            using (var outline = new SolidBrush(pal['k']))
             {
                 // Stocking uses its own sprite with the legs held still.
                 if (pipState == PIP_STOCK)
                 {
                     Sprites.Draw(g, Sprites.PipStock, X(pipX - 5f), Y(144), s, flip);
-                    R(g, tealB, pipX - 2f, 154, 2, 3);
-                    R(g, tealB, pipX + 1, 154, 2, 3);
-                    R(g, tealD, pipX - 2f, 157, 2, 1);
-                    R(g, tealD, pipX + 1, 157, 2, 1);
+                    R(g, pants, pipX - 2f, 154, 2, 3);
+                    R(g, pants, pipX + 1, 154, 2, 3);
+                    R(g, shoes, pipX - 2f, 157, 2, 1);
+                    R(g, shoes, pipX + 1, 157, 2, 1);
                 }
                 else
                 {
                     // legs
                     int l = walking && Math.Sin(walkPhase) > 0 ? -1 : 0;
                     int r = walking && Math.Sin(walkPhase) <= 0 ? -1 : 0;
-                    R(g, tealB, pipX - 2f, 154 + l, 2, 3);
-                    R(g, tealB, pipX + 1, 154 + r, 2, 3);
-                    R(g, tealD, pipX - 2f, 157 + l, 2, 1);
-                    R(g, tealD, pipX + 1, 157 + r, 2, 1);
+                    R(g, pants, pipX - 2f, 154 + l, 2, 3);
+                    R(g, pants, pipX + 1, 154 + r, 2, 3);
+                    R(g, shoes, pipX - 2f, 157 + l, 2, 1);
+                    R(g, shoes, pipX + 1, 157 + r, 2, 1);
                     Sprites.Draw(g, Sprites.PipBody, X(pipX - 5f), Y(144 + bob), s, flip);
                     // The box is shown only on patrol or on the way to the shelf. It reappears
                     // once stocking or mopping ends.
@@ -638,9 +638,9 @@ namespace DaldeLia.NightCrew
                         // The box goes on the side the clerk faces.
                         float bx = flip ? pipX - 9f : pipX + 3f;
                         float by = 147 + bob;
-                        R(g, blk, bx - 0.5f, by - 0.5f, 7, 6);
-                        R(g, blueB, bx, by, 6, 5);
-                        R(g, blueDk, bx, by + 3, 6, 2);
+                        R(g, outline, bx - 0.5f, by - 0.5f, 7, 6);
+                        R(g, box, bx, by, 6, 5);
+                        R(g, boxShade, bx, by + 3, 6, 2);
                     }
                     // Checking spillActive keeps the mop from being drawn after the spill clears
                     // or when ForceSpill changes state mid-mop.

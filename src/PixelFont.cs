@@ -35,7 +35,7 @@ namespace DaldeLia.NightCrew
 
         public static void Draw(Graphics g, string text, int cx, int cy, int px, Color color)
         {
-            var g5 = Glyphs();
+            var font = Glyphs();
             int x = cx;
             using (var b = new SolidBrush(color))
             {
@@ -46,7 +46,7 @@ namespace DaldeLia.NightCrew
                     string[] gl;
                     // Characters without a glyph still advance, so they show as a gap and Width
                     // stays correct.
-                    if (!g5.TryGetValue(ch, out gl)) { x += 4 * px; continue; }
+                    if (!font.TryGetValue(ch, out gl)) { x += 4 * px; continue; }
                     for (int row = 0; row < 5; row++)
                         for (int col = 0; col < 3; col++)
                             if (gl[row][col] == '#')

@@ -27,8 +27,8 @@ namespace DaldeLia.NightCrew
             pal['p'] = Color.FromArgb(28, 32, 48);     // pants
             pal['d'] = Color.FromArgb(12, 12, 16);     // shoes
             pal['e'] = Color.FromArgb(16, 16, 24);     // eyes
-            pal['b'] = Color.FromArgb(168, 118, 62);   // basketball
-            pal['B'] = Color.FromArgb(122, 84, 38);    // ball shade
+            pal['b'] = Color.FromArgb(168, 118, 62);   // box
+            pal['B'] = Color.FromArgb(122, 84, 38);    // box shade
             // 'm' and 'n' are used by none of the maps shown.
             pal['m'] = Color.FromArgb(216, 208, 184);
             pal['n'] = Color.FromArgb(138, 106, 66);
