@@ -104,7 +104,7 @@ namespace DaldeLia.NightCrew
 
             for (int i = 0; i < motes.Length; i++)
             {
-                motes[i].x = (float)(rng.NextDouble() * 320.0);
+                motes[i].x = (float)(rng.NextDouble() * VW);
                 motes[i].y = (float)(20.0 + rng.NextDouble() * 130.0);
                 motes[i].velocityX = (float)((rng.NextDouble() - 0.5) * 3.0);
                 motes[i].velocityY = (float)((rng.NextDouble() - 0.5) * 2.0);

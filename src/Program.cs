@@ -43,9 +43,8 @@ namespace DaldeLia.NightCrew {
             // Closing any one surface ends the loop for all of them, so input on one monitor
             // dismisses every monitor.
             foreach (SaverForm f in forms) {
-                SaverForm captured = f;
-                captured.FormClosed += delegate(object sender,
-                                                FormClosedEventArgs e) {
+                f.FormClosed += delegate(object sender,
+                                         FormClosedEventArgs e) {
                     try { Application.Exit(); } catch { }
                 };
             }

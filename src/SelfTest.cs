@@ -130,7 +130,7 @@ namespace DaldeLia.NightCrew {
             }
             // More than 2 percent must be non-black. Of 1620 samples that means at least 33.
             return sampled > 0 &&
-                   (float)nonBlack / (float)sampled > 0.02f;
+                   (float)nonBlack / sampled > 0.02f;
         }
     }
 }
